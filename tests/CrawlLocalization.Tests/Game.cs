@@ -54,6 +54,13 @@ namespace CrawlLocalization.Tests
 			return mesh;
 		}
 
+		internal static GUIText Gui(string name, GameObject parent, float wrap = 0)
+		{
+			TextMesh mesh = Text(name, null, parent);
+			if (wrap > 0) mesh.gameObject.AddComponent<TextWrapper>().m_width = wrap;
+			return mesh.gameObject.AddComponent<GUIText>();
+		}
+
 		internal static TextMesh Item(string text, string message = null)
 		{
 			TextMesh mesh = Text("MenuItem", null);
