@@ -293,7 +293,6 @@ public class GUIStore : MonoBehaviour
 {
 	public TextMesh m_textTitle, m_textDescription;
 	public GUIText m_textPrice;
-	public GUIStoreStatsDisplay m_stats;
 	public void Show(string title, string description, string price)
 	{
 		m_textTitle.text = title;
@@ -308,9 +307,9 @@ public class GUIStoreStatsDisplay : MonoBehaviour
 	public void Show(WeaponData weapon)
 	{
 		StringBuilder stats = new StringBuilder();
-		stats.AppendFormat("{0}: {1}", "Damage", weapon.m_damage);
+		stats.Append(weapon.GetDisplayName());
 		stats.Append('\n');
-		stats.AppendFormat("{0}: {1}{2}", new object[] { "Level", weapon.m_damage / 10, "" });
-		m_textStats.text = string.Concat(new object[] { stats.ToString() });
+		stats.AppendFormat("{0}: {1}", "Damage", weapon.m_damage);
+		m_textStats.text = stats.ToString();
 	}
 }

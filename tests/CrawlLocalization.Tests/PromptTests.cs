@@ -56,7 +56,7 @@ namespace CrawlLocalization.Tests
 				Assert.Equal("_P2_'ANN'_DROPPED_OUT_", Shown(prompt.m_textTitle));
 				menu.ShowPrompt("_P1_'ANN'_DROPPED_IN_", "Joined as Player 1 with alias: 'Ann'\n\nHero level: 1\nWorships: \n()");
 				Assert.Equal("_P1_'ANN'_DROPPED_IN_", Shown(prompt.m_textTitle));
-				Assert.Null(new PromptSource("Quit game?", "", null).Translate(LanguagePack.Load(Game.Folder, "en", null)));
+				Assert.Null(new PromptSource("Quit game?", "", null).Translate(LanguagePack.Load(Game.Folder, "en", _ => {})));
 			}
 		}
 	}
