@@ -284,23 +284,26 @@ namespace UnityEngine
 
 	public sealed class GUILayoutOption {}
 
+	// Controls are not drawn; each one's text and style is kept in Shown, for the host to read.
 	public static class GUI
 	{
 		public delegate void WindowFunction(int id);
 		public static GUISkin skin = new GUISkin();
-		public static void Label(Rect position, string text, GUIStyle style) {}
+		public static readonly List<KeyValuePair<string, GUIStyle>> Shown = new List<KeyValuePair<string, GUIStyle>>();
+		internal static void Show(string text, GUIStyle style) { Shown.Add(new KeyValuePair<string, GUIStyle>(text, style)); }
+		public static void Label(Rect position, string text, GUIStyle style) { Show(text, style); }
 	}
 
 	public static class GUILayout
 	{
 		public static void Label(string text, params GUILayoutOption[] options) { Label(text, GUI.skin.label, options); }
-		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) {}
+		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Show(text, style); }
 		public static bool Button(string text, params GUILayoutOption[] options) { return Button(text, GUI.skin.button, options); }
-		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return false; }
+		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Show(text, style); return false; }
 		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return Toggle(value, text, GUI.skin.toggle, options); }
-		public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) { return value; }
+		public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Show(text, style); return value; }
 		public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, params GUILayoutOption[] options) { return Window(id, screenRect, func, text, GUI.skin.window, options); }
-		public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, GUIStyle style, params GUILayoutOption[] options) { func(id); return screenRect; }
+		public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Show(text, style); func(id); return screenRect; }
 	}
 }
 

@@ -18,7 +18,7 @@ namespace CrawlLocalization.Tests
 				TextMesh before = Game.Text("Title", "Play", new GameObject("MainMenu"));
 				game.Load();
 				Assert.Contains("[Info   :Crawl Localization] Language=t-load; menu translations=2; font mappings=0", game.Log.ToString());
-				Assert.Equal(33, Harmony.GetAllPatchedMethods().Count(method => Harmony.GetPatchInfo(method).Owners.Contains(Plugin.Id)));
+				Assert.Equal(33, Harmony.GetAllPatchedMethods().Count(method => method.DeclaringType.Assembly == typeof(GUIText).Assembly));
 				Assert.Equal("Jugar", before.text);
 				TextMesh later = Game.Text("Title", "Quit", new GameObject("MainMenu"));
 				SceneManager.LoadScene("Level");
