@@ -67,7 +67,7 @@ namespace CrawlLocalization.Tests
 				Assert.Equal("assets/x.ttf", item.font.name);
 				Assert.NotSame(item.font.material, item.GetComponent<Renderer>().sharedMaterial);
 				Object.Destroy(game.Plugin.gameObject);
-				Assert.Empty(Harmony.GetAllPatchedMethods().Where(method => Harmony.GetPatchInfo(method).Owners.Contains(Plugin.Id)));
+				Assert.DoesNotContain(Harmony.GetAllPatchedMethods(), method => Harmony.GetPatchInfo(method).Owners.Contains(Plugin.Id));
 				Assert.Equal("Play", item.text);
 				Assert.Equal("CrawlLarge", item.font.name);
 				Assert.Equal(0, item.fontSize);
