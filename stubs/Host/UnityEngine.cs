@@ -9,7 +9,7 @@ using System.Runtime.ExceptionServices;
 
 namespace UnityEngine
 {
-	public enum KeyCode { None, F8, F9 }
+	public enum KeyCode { None, F8 }
 	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
 	public enum FilterMode { Point, Bilinear, Trilinear }
 
