@@ -9,7 +9,6 @@ using System.IO;
 using System.Reflection;
 using BepInEx.Configuration;
 using BepInEx.Logging;
-using HarmonyLib;
 using UnityEngine;
 
 namespace BepInEx
@@ -25,9 +24,7 @@ namespace BepInEx
 	public sealed class BepInDependency : Attribute
 	{
 		public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
-		public readonly string DependencyGUID;
-		public readonly DependencyFlags Flags;
-		public BepInDependency(string DependencyGUID, DependencyFlags Flags) { this.DependencyGUID = DependencyGUID; this.Flags = Flags; }
+		public BepInDependency(string DependencyGUID, DependencyFlags Flags) {}
 	}
 
 	public sealed class PluginInfo { public string Location; }
