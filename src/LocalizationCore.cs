@@ -343,7 +343,7 @@ namespace CrawlLocalization
 			mesh.characterSize = BaseScale;
 			ScaleFactor = 1;
 			if (textRenderer != null) textRenderer.sharedMaterial = originalMaterial;
-			if (restoreText && source != null) { GUIText gui = GetComponent<GUIText>(); if (gui != null) gui.SetText(source); mesh.text = source; }
+			if (restoreText && source != null) { GUIText gui = GetComponent<GUIText>(); if (gui != null) gui.SetText(source); if (gui == null || !gameObject.activeInHierarchy) mesh.text = source; }
 		}
 		private void OnDestroy()
 		{
