@@ -65,15 +65,14 @@ namespace CrawlLocalization.Tests
 				TextMesh item = Game.Item("Play");
 				Assert.Equal("Jügen", item.text);
 				Assert.Equal("assets/x.ttf", item.font.name);
-				TextMesh wrapped = Game.Text("MenuItem", null);
-				wrapped.gameObject.AddComponent<TextWrapper>().m_width = 4;
+				GUIText wrapped = Game.Gui("MenuItem", null, 4);
 				wrapped.gameObject.AddComponent<MenuTextMenuItem>();
-				wrapped.gameObject.AddComponent<GUIText>().SetText("Play again");
+				wrapped.SetText("Play again");
 				Assert.NotSame(item.font.material, item.GetComponent<Renderer>().sharedMaterial);
 				Object.Destroy(game.Plugin.gameObject);
 				Assert.DoesNotContain(Harmony.GetAllPatchedMethods(), method => Harmony.GetPatchInfo(method).Owners.Contains(Plugin.Id));
 				Assert.Equal("Play", item.text);
-				Assert.Equal("Play\nagain", wrapped.text);
+				Assert.Equal("Play\nagain", wrapped.GetComponent<TextMesh>().text);
 				Assert.Equal("CrawlLarge", item.font.name);
 				Assert.Equal(0, item.fontSize);
 				Assert.Equal(1, item.characterSize);
