@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 
 namespace CrawlLocalization {
-  [BepInPlugin(Id, "Crawl Localization", "0.14.5")]
+  [BepInPlugin(Id, "Crawl Localization", BuildVersion.Plugin)]
   [BepInDependency("crawl.online", BepInDependency.DependencyFlags.SoftDependency)]
   public sealed class Plugin : BaseUnityPlugin {
     public const string Id = "crawl.localization";
