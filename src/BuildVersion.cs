@@ -1,7 +1,3 @@
-using BepInEx;
-using HarmonyLib;
-using UnityEngine;
-
 namespace CrawlLocalization
 {
     internal static class BuildVersion
