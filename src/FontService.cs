@@ -106,14 +106,14 @@ namespace CrawlLocalization
                 }
                 if (IsTag(unit))
                 {
-                    float tagWidth0 = tagWidth == null ? 0 : tagWidth(unit);
-                    if (tagWidth0 > 0 && line > 0 && line + tagWidth0 > width)
+                    float tagAdvance = tagWidth == null ? 0 : tagWidth(unit);
+                    if (tagAdvance > 0 && line > 0 && line + tagAdvance > width)
                     {
                         result.Append('\n');
                         line = 0;
                     }
                     result.Append(unit);
-                    line += tagWidth0;
+                    line += tagAdvance;
                     continue;
                 }
                 float unitWidth = 0;
@@ -225,10 +225,10 @@ namespace CrawlLocalization
                 warn("Mapped font unavailable or missing glyphs: " + rule.Name
                     + "; trying original/system fonts.");
             }
-            int size2 = SamplingSize(language, size, text);
-            if (Covers(original, text, size2, style))
+            int samplingSize = SamplingSize(language, size, text);
+            if (Covers(original, text, samplingSize, style))
             {
-                choice = new FontChoice { Font = original, Size = size2, Style = style, Scale = (float)size / size2 };
+                choice = new FontChoice { Font = original, Size = samplingSize, Style = style, Scale = (float)size / samplingSize };
                 return true;
             }
             foreach (string name in language.FallbackFonts)

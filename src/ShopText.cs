@@ -23,10 +23,10 @@ namespace CrawlLocalization {
       if (key == null) return;
       lock (buckets) {
         if (++writes % 128 == 0) {
-          foreach (var pair in new List<int>(buckets.Keys)) {
-            var items = buckets[pair];
+          foreach (var bucketHash in new List<int>(buckets.Keys)) {
+            var items = buckets[bucketHash];
             items.RemoveAll(entry => !entry.Key.IsAlive);
-            if (items.Count == 0) buckets.Remove(pair);
+            if (items.Count == 0) buckets.Remove(bucketHash);
           }
         }
         var hash = RuntimeHelpers.GetHashCode(key);
