@@ -29,10 +29,9 @@ namespace CrawlLocalization
                 return;
             }
 
-            var noSplit = ___m_weaponNoSplit;
-            if (noSplit != null && noSplit.gameObject.activeSelf)
+            if (___m_weaponNoSplit != null && ___m_weaponNoSplit.gameObject.activeSelf)
             {
-                HeroStatsDisplay.Refresh(noSplit, noSplit.text, null);
+                HeroStatsDisplay.Refresh(___m_weaponNoSplit, ___m_weaponNoSplit.text, null);
             }
             else
             {

@@ -443,9 +443,9 @@ namespace CrawlLocalization
         internal static string ConcatTwo(string a, string b) { return Join(a + b, new object[] { a, b }); }
         internal static string ConcatThree(string a, string b, string c) { return Join(a + b + c, new object[] { a, b, c }); }
         internal static string ConcatFour(string a, string b, string c, string d) { return Join(a + b + c + d, new object[] { a, b, c, d }); }
-        internal static string ConcatStrings(string[] a) { string value = string.Concat(a); return Join(value, a); }
+        internal static string ConcatStrings(string[] a) { return Join(string.Concat(a), a); }
         internal static string ConcatObjects(object a, object b, object c) { return Join(string.Concat(a, b, c), new object[] { a, b, c }); }
-        internal static string ConcatArray(object[] a) { string value = string.Concat(a); return Join(value, a); }
+        internal static string ConcatArray(object[] a) { return Join(string.Concat(a), a); }
 
         internal static string Roster(string source)
         {

@@ -63,10 +63,9 @@ namespace CrawlLocalization {
     }
 
     private void LoadLanguage() {
-      var pack = LanguagePack.Load(folder, language.Value, Warn);
-      Language = pack;
-      Logger.LogInfo("Language=" + pack.Id + "; menu translations=" + pack.Count +
-                     "; font mappings=" + pack.Fonts.Count);
+      Language = LanguagePack.Load(folder, language.Value, Warn);
+      Logger.LogInfo("Language=" + Language.Id + "; menu translations=" + Language.Count +
+                     "; font mappings=" + Language.Fonts.Count);
     }
 
     internal void Warn(string message) {
