@@ -164,6 +164,7 @@ namespace CrawlLocalization
     internal sealed class FontService : IDisposable
     {
         private const uint PrivateFont = 16;
+        private const int PrimarySamplingSize = 32;
         private static readonly Regex RichTags = new Regex(@"</?(?:b|i|size|color|material)(?:=[^>]*)?>|<quad\s[^>]*>", RegexOptions.Compiled);
         private readonly Action<string> warn;
         private readonly Action<string> info;
@@ -207,7 +208,7 @@ namespace CrawlLocalization
             {
                 Font mapped = Load(rule);
                 int mappedSize = rule.Kind == "system"
-                    ? 32
+                    ? PrimarySamplingSize
                     : SamplingSize(language, size, text);
                 if (Covers(mapped, text, mappedSize, style))
                 {
@@ -234,15 +235,14 @@ namespace CrawlLocalization
             foreach (string name in language.FallbackFonts)
             {
                 Font system = Load(new FontRule { Kind = "system", Name = name.Trim(), Scale = 1 });
-                const int primarySamplingSize = 32;
-                if (Covers(system, text, primarySamplingSize, style))
+                if (Covers(system, text, PrimarySamplingSize, style))
                 {
                     choice = new FontChoice
                     {
                         Font = system,
-                        Size = primarySamplingSize,
+                        Size = PrimarySamplingSize,
                         Style = style,
-                        Scale = HeightRatio(original, size, style, system, primarySamplingSize, text)
+                        Scale = HeightRatio(original, size, style, system, PrimarySamplingSize, text)
                     };
                     return true;
                 }
